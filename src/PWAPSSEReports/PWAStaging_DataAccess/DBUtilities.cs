@@ -1954,7 +1954,7 @@ namespace RALDEVEX.PWAStagingDataAccess
             }
             catch (Exception ex)
             {
-                sResult = "Error in Updating Baseline Record for UPC - " + sbInfo.UPC + (ex.InnerException ?? ex).Message;
+                sResult = "Error in Updating Baseline Record for UPC - " + setBaselineInfo.UPC + (ex.InnerException ?? ex).Message;
                 ErrorLog.LogToExceptionFile("Error in Updating the Setbaseline record for -" + setBaselineInfo.UPC);
                 ErrorLog.LogToExceptionFile((ex.InnerException ?? ex).Message);
                 Utilities.SendEmail(sResult, "RALDEVEX.SetBaselines", setBaselineInfo.UPC);
