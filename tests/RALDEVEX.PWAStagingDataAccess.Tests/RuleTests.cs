@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using netDumbster.smtp;
@@ -220,13 +219,11 @@ namespace RALDEVEX.PWAStagingDataAccess.Tests
         public void Job_DatabaseCannotBeOpened_ReturnsFailureAndWritesExceptionFile()
         {
             AppDomain.CurrentDomain.SetData("DataDirectory", Path.Combine(sDataDirectory, "missing", ""));
-            string sExceptionFile = Path.Combine(AppContext.BaseDirectory, ConfigurationManager.AppSettings["ExceptionFile"]);
-            long lStart = File.Exists(sExceptionFile) ? new FileInfo(sExceptionFile).Length : 0;
+            string sResult = null;
 
-            string sResult = SetDurationUpdatesRecord("1001", true);
+            string sWritten = AppendedTo("ExceptionFile", () => sResult = SetDurationUpdatesRecord("1001", true));
 
             Assert.Contains("failed on Open", sResult);
-            string sWritten = File.ReadAllText(sExceptionFile).Substring((int)lStart);
             Assert.Contains(sResult, sWritten);
             Assert.Contains("unable to open database file", sWritten);
             Assert.StartsWith("Error in Updating Baseline Record for UPC - 5271", UpdateSetBaseLineRecord(new SetBaseLineInfo { UPC = "5271" }, null));

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data.SQLite;
 using System.IO;
 using Xunit;
@@ -41,6 +42,15 @@ namespace RALDEVEX.PWAStagingDataAccess.Tests
         protected static string Sql(DateTime dtValue)
         {
             return "'" + dtValue.ToString("yyyy-MM-dd HH:mm:ss.fff") + "'";
+        }
+
+        /// <summary>The text that an action appends to the file that a setting (LogFile, ExceptionFile) names.</summary>
+        protected static string AppendedTo(string sFileSetting, Action action)
+        {
+            string sPath = Path.Combine(AppContext.BaseDirectory, ConfigurationManager.AppSettings[sFileSetting]);
+            int iStart = File.Exists(sPath) ? File.ReadAllText(sPath).Length : 0;
+            action();
+            return File.ReadAllText(sPath).Substring(iStart);
         }
 
         public void Dispose()

@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-using System.IO;
 using System.Linq;
 using netDumbster.smtp;
 using RALDEVEX.PWAUtility;
@@ -46,23 +45,17 @@ namespace RALDEVEX.PWAStagingDataAccess.Tests
         [Fact]
         public void SendAlertEmail_NoSmtpServer_WritesTheFailureToTheExceptionFile()
         {
-            string sExceptionFile = Path.Combine(AppContext.BaseDirectory, ConfigurationManager.AppSettings["ExceptionFile"]);
-            long lStart = File.Exists(sExceptionFile) ? new FileInfo(sExceptionFile).Length : 0;
+            string sWritten = AppendedTo("ExceptionFile", () => Utilities.SendAlertEmail("planner@localhost", "Queue stalled", "body"));
 
-            Utilities.SendAlertEmail("planner@localhost", "Queue stalled", "body");
-
-            Assert.Contains("Failed to send mail to planner@localhost", File.ReadAllText(sExceptionFile).Substring((int)lStart));
+            Assert.Contains("Failed to send mail to planner@localhost", sWritten);
         }
 
         [Fact]
         public void Job_WritesBeginAndEndLinesToTheLogFile()
         {
-            string sLogFile = Path.Combine(AppContext.BaseDirectory, ConfigurationManager.AppSettings["LogFile"]);
-            long lStart = File.Exists(sLogFile) ? new FileInfo(sLogFile).Length : 0;
+            string sWritten = AppendedTo("LogFile", () => DBUtilities.SetBaselineDataRecord("7701", "SS"));
 
-            DBUtilities.SetBaselineDataRecord("7701", "SS");
-
-            string[] lLines = File.ReadAllText(sLogFile).Substring((int)lStart).Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+            string[] lLines = sWritten.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal(2, lLines.Length);
             Assert.Contains("Begin SetBaselineDataRecord, UPC: 7701", lLines[0]);
             Assert.Contains("End SetBaselineDataRecord, UPC: 7701", lLines[1]);
