@@ -34,6 +34,7 @@ static void charindex(sqlite3_context *context, int argc, sqlite3_value **argv)
     const unsigned char *haystack = sqlite3_value_text(argv[1]);
     int start = argc > 2 ? sqlite3_value_int(argv[2]) : 1;
     int position = 0;
+    size_t needle_length;
     const unsigned char *p;
 
     if (needle == NULL || haystack == NULL)
@@ -41,12 +42,13 @@ static void charindex(sqlite3_context *context, int argc, sqlite3_value **argv)
         sqlite3_result_null(context);
         return;
     }
+    needle_length = strlen((const char *)needle);
     for (p = haystack; *p; p++)
     {
         if ((*p & 0xC0) == 0x80)
             continue;
         position++;
-        if (position >= start && strncmp((const char *)p, (const char *)needle, strlen((const char *)needle)) == 0)
+        if (position >= start && strncmp((const char *)p, (const char *)needle, needle_length) == 0)
         {
             sqlite3_result_int(context, position);
             return;
