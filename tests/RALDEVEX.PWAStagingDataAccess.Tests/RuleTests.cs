@@ -26,6 +26,32 @@ namespace RALDEVEX.PWAStagingDataAccess.Tests
             return Scalar("SELECT ProcessStatus FROM SetBaseLine WHERE UPC = '" + sUPC + "'") as string;
         }
 
+        #region Process-template update queue
+        [Fact]
+        public void AddPWAProcessTemplateUpdateRecord_PendingRequestForSameRevision_TakesTheNewTemplates()
+        {
+            AddPWAProcessTemplateUpdateRecord(new PWAProcessTemplateUpdateRecord { UPC = "1201", CurrentEPT = "Pool", RequestedEPT = "PSSE", PoolRevisionId = 7 });
+            AddPWAProcessTemplateUpdateRecord(new PWAProcessTemplateUpdateRecord { UPC = "1201", CurrentEPT = "PSSE", RequestedEPT = "POL", PoolRevisionId = 7 });
+
+            PWAProcessTemplateUpdateRecord queued = Assert.Single(GetPWATemplateRecordsTobeProcessed());
+            Assert.Equal(("PSSE", "POL"), (queued.CurrentEPT, queued.RequestedEPT));
+        }
+
+        [Fact]
+        public void UpdatePWAProcessTemplateUpdate_OlderProcessedRequestForSameRevision_UpdatesThePendingOne()
+        {
+            PWAProcessTemplateUpdateRecord request = new PWAProcessTemplateUpdateRecord { UPC = "1202", CurrentEPT = "Pool", RequestedEPT = "PSSE", PoolRevisionId = 7 };
+            AddPWAProcessTemplateUpdateRecord(request);
+            request.ProcessStatus = "Complete";
+            UpdatePWAProcessTemplateUpdate(request);
+            AddPWAProcessTemplateUpdateRecord(request);
+
+            Assert.Equal("True", UpdatePWAProcessTemplateUpdate(request));
+
+            Assert.Empty(GetPWATemplateRecordsTobeProcessed());
+        }
+        #endregion
+
         #region GetNextSetBaselineRecord
         [Fact]
         public void GetNextSetBaselineRecord_HandsOutOldestPendingAndMarksItInProgress()

@@ -39,6 +39,8 @@ namespace RALDEVEX.PWAStagingDataAccess
                         record.ErrorMessage = string.Empty;
                         record.InsertedDate = DateTime.Now;
                         record.ProcessStatus = "New";
+                        record.CurrentEPT = pwaTemplateUpdate.CurrentEPT;
+                        record.RequestedEPT = pwaTemplateUpdate.RequestedEPT;
 
                     }
                     else
@@ -437,6 +439,7 @@ namespace RALDEVEX.PWAStagingDataAccess
                 {
                     try
                     {
+                        lRecordsToProcess.Clear();
                         using (PWAStaging_Entities pwaStagingEntities = new PWAStaging_Entities())
                         {
                             if (pwaStagingEntities.PWAProcessTemplateUpdates.Any(o => o.ProcessedDate == null || o.ProcessStatus.Equals("Error") || o.ProcessStatus.Equals("Validation Error")))
@@ -636,7 +639,8 @@ namespace RALDEVEX.PWAStagingDataAccess
                 {
                     using (PWAStaging_Entities pwaStagingEntities = new PWAStaging_Entities())
                     {
-                        if (pwaStagingEntities.PoolPWAMigrations.Any(o => o.Processed_Date > today))
+                        if (pwaStagingEntities.PoolPWAMigrations.Any(o => o.Processed_Date > today ||
+                        o.MigrationStep.Equals("Not ready for Migration") && o.Last_Update_Date >= today))
                         {
 
                             var records = pwaStagingEntities.PoolPWAMigrations.Where(o => o.Processed_Date > today && o.Status.Equals("Complete") ||
@@ -1686,7 +1690,7 @@ namespace RALDEVEX.PWAStagingDataAccess
             }
             finally
             {
-                Logger.BeginLog("UpdateActualsQueue", 0, sResult);
+                Logger.EndLog("UpdateActualsQueue", 0, sResult);
             }
 
             return sResult;
@@ -1763,7 +1767,7 @@ namespace RALDEVEX.PWAStagingDataAccess
                 {
                     if (pwaStagingEntities.PWAProcessTemplateUpdates.Any(o => o.UPC == pwaUpdateTemplate.UPC && o.PoolRevisionId == pwaUpdateTemplate.PoolRevisionId))
                     {
-                        PWAProcessTemplateUpdate record = pwaStagingEntities.PWAProcessTemplateUpdates.First(o => o.UPC == pwaUpdateTemplate.UPC && o.PoolRevisionId == pwaUpdateTemplate.PoolRevisionId);
+                        PWAProcessTemplateUpdate record = pwaStagingEntities.PWAProcessTemplateUpdates.OrderBy(o => o.ProcessedDate != null).First(o => o.UPC == pwaUpdateTemplate.UPC && o.PoolRevisionId == pwaUpdateTemplate.PoolRevisionId);
                         record.LastUpdateDate = DateTime.Now;
                         if (pwaUpdateTemplate.ProcessStatus.Equals("Error") || pwaUpdateTemplate.ProcessStatus.Equals("Complete"))
                         {
@@ -1993,7 +1997,7 @@ namespace RALDEVEX.PWAStagingDataAccess
                     pwaStagingEntities.SaveChanges();
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { ErrorLog.LogToExceptionFile(ex); }
             Logger.EndLog("ClearSetBaseLineQueue", 0, "");
         }
 
@@ -2526,7 +2530,7 @@ namespace RALDEVEX.PWAStagingDataAccess
                     pwaStagingEntities.SaveChanges();
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { ErrorLog.LogToExceptionFile(ex); }
             Logger.EndLog("CleanPWAQueue", 0, "");
         }
 
@@ -2546,7 +2550,7 @@ namespace RALDEVEX.PWAStagingDataAccess
                     pwaStagingEntities.SaveChanges();
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { ErrorLog.LogToExceptionFile(ex); }
             Logger.EndLog("CleanSBQueue", 0, "");
         }
         #endregion
