@@ -6,7 +6,6 @@ using RALDEVEX.PWAUtility;
 using System.Configuration;
 using System.Data.Entity;
 using System.Data.Entity.Core;
-using System.Data.Entity.Infrastructure;
 using System.Data.SqlClient;
 
 namespace RALDEVEX.PWAStagingDataAccess
@@ -187,7 +186,7 @@ namespace RALDEVEX.PWAStagingDataAccess
         public static List<ActualsInfo> GetRevisionsToPublish()
         {
             List<ActualsInfo> lActualsInfo = new List<ActualsInfo>();
-            DateTime today = Utilities.AddBusinessDays(DateTime.Now.Date, -Variables.BusinessDaysToWait); ;
+            DateTime today = Utilities.AddBusinessDays(DateTime.Now.Date, -Variables.BusinessDaysToWait);
             try
             {
 
@@ -307,8 +306,7 @@ namespace RALDEVEX.PWAStagingDataAccess
                                 sbInfo.BaselineTypeCode = sbLine.BaseLineTypeCode;
                                 sbInfo.ErrorMessage = string.Empty;
                                 sbInfo.SetbaseLineId = sbLine.SetBaseLine_Id;
-                                string sUPC = sbInfo.UPC = sbLine.UPC;
-                                sExcludeUPC = sUPC;
+                                sExcludeUPC = sbInfo.UPC = sbLine.UPC;
                                 sCurrentProcessStatus = sbLine.ProcessStatus;
                             }
                             else
@@ -321,8 +319,7 @@ namespace RALDEVEX.PWAStagingDataAccess
                                     sbInfo.BaselineTypeCode = sbLine.BaseLineTypeCode;
                                     sbInfo.ErrorMessage = string.Empty;
                                     sbInfo.SetbaseLineId = sbLine.SetBaseLine_Id;
-                                    string sUPC = sbInfo.UPC = sbLine.UPC;
-                                    sExcludeUPC = sUPC;
+                                    sExcludeUPC = sbInfo.UPC = sbLine.UPC;
                                     sCurrentProcessStatus = sbLine.ProcessStatus;
                                 }
                             }
@@ -574,7 +571,7 @@ namespace RALDEVEX.PWAStagingDataAccess
                         foreach (PoolPWAMigration rec in records)
                         {
                             RetVal = IsSetBaseLinePending(rec.UPC.ToString());
-                            if (RetVal.Equals(false.ToString()))
+                            if (RetVal.Equals(bool.FalseString))
                             {
                                 PwaMigration migrationProcessed = new PwaMigration();
                                 migrationProcessed.UPC = rec.UPC;
@@ -1876,7 +1873,6 @@ namespace RALDEVEX.PWAStagingDataAccess
         {
             Logger.BeginLog("UpdateSetBaseLineRecord", setBaselineInfo.UPC, setBaselineInfo.UPC + " - " + setBaselineInfo.BaselineTypeCode + " - " + setBaselineInfo.ProcessStatus);
             string sResult = bool.TrueString;
-            SetBaseLineInfo sbInfo = new SetBaseLineInfo();
             string sDBProcessStatus = string.Empty;
 
             sCurrentProcessStatus = string.IsNullOrEmpty(sCurrentProcessStatus)? string.Empty : sCurrentProcessStatus;
@@ -2210,7 +2206,7 @@ namespace RALDEVEX.PWAStagingDataAccess
             {
                 ErrorLog.LogToExceptionFile("PWAStagingDataAccess.DBUtilities.GetPOLMigrationRecord:  Failed.\n");
                 ErrorLog.LogToExceptionFile(ex);
-                throw new Exception(ex?.Message);
+                throw new Exception(ex.Message);
             }
 
             return polMigration;
@@ -2252,9 +2248,7 @@ namespace RALDEVEX.PWAStagingDataAccess
         {
             bool bResult = false;
 
-            POLMigration pm = new POLMigration();
-
-            pm = GetPOLMigrationRecord(Convert.ToInt32(UPC));
+            POLMigration pm = GetPOLMigrationRecord(Convert.ToInt32(UPC));
             if (pm != null && pm.ValidationSuccess == 1 && pm.ProcessedDate.HasValue)
             {
                 bResult = true;
@@ -2270,9 +2264,7 @@ namespace RALDEVEX.PWAStagingDataAccess
         {
             bool bResult = false;
 
-            POLMigration pm = new POLMigration();
-
-            pm = GetPOLMigrationRecord(Convert.ToInt32(UPC));
+            POLMigration pm = GetPOLMigrationRecord(Convert.ToInt32(UPC));
             if (pm == null)
                 return false;
 
@@ -2440,8 +2432,7 @@ namespace RALDEVEX.PWAStagingDataAccess
                                 sbInfo.BaselineTypeCode = sbLine.BaseLineTypeCode;
                                 sbInfo.ErrorMessage = string.Empty;
                                 sbInfo.SetbaseLineId = sbLine.SetBaseLine_Id;
-                                string sUPC = sbInfo.UPC = sbLine.UPC;
-                                sExcludeUPC = sUPC;
+                                sExcludeUPC = sbInfo.UPC = sbLine.UPC;
                                 sCurrentProcessStatus = sbLine.ProcessStatus;
                             }
                             else
@@ -2454,8 +2445,7 @@ namespace RALDEVEX.PWAStagingDataAccess
                                     sbInfo.BaselineTypeCode = sbLine.BaseLineTypeCode;
                                     sbInfo.ErrorMessage = string.Empty;
                                     sbInfo.SetbaseLineId = sbLine.SetBaseLine_Id;
-                                    string sUPC = sbInfo.UPC = sbLine.UPC;
-                                    sExcludeUPC = sUPC;
+                                    sExcludeUPC = sbInfo.UPC = sbLine.UPC;
                                     sCurrentProcessStatus = sbLine.ProcessStatus;
                                 }
                             }
