@@ -134,7 +134,7 @@ namespace RALDEVEX.PWAStagingDataAccess
 
         #region GetActualsQueues
         /// <summary>
-        /// Returns a List<ActualsInfo> of pending projects in the ActualsQueue table that are older than Variables.BusinessDaysToWait
+        /// Returns a list of ActualsInfo for pending projects in the ActualsQueue table that are older than Variables.BusinessDaysToWait
         /// </summary>
         public static List<ActualsInfo> GetActualsQueues()
         {
@@ -186,7 +186,7 @@ namespace RALDEVEX.PWAStagingDataAccess
         public static List<ActualsInfo> GetRevisionsToPublish()
         {
             List<ActualsInfo> lActualsInfo = new List<ActualsInfo>();
-            DateTime today = Utilities.AddBusinessDays(DateTime.Now.Date, -Variables.BusinessDaysToWait);
+            DateTime dtProcessedSince = Utilities.AddBusinessDays(DateTime.Now.Date, -Variables.BusinessDaysToWait);
             try
             {
 
@@ -194,7 +194,7 @@ namespace RALDEVEX.PWAStagingDataAccess
                 {
                     if (pwaStaging.ActualsQueues.Any(o => o.ProcessedDt != null))
                     {
-                        var records = pwaStaging.ActualsQueues.Where(o => o.ProcessedDt >= today && o.ErrorMessage.Contains(Variables.Message_ProjectPoolCreated));
+                        var records = pwaStaging.ActualsQueues.Where(o => o.ProcessedDt >= dtProcessedSince && o.ErrorMessage.Contains(Variables.Message_ProjectPoolCreated));
                         foreach (ActualsQueue rec in records)
                         {
                             ActualsInfo rAc = new ActualsInfo();
@@ -284,7 +284,7 @@ namespace RALDEVEX.PWAStagingDataAccess
         {
             Logger.BeginLog("GetNextSetBaselineRecord", "0", "");
             SetBaseLineInfo sbInfo = new SetBaseLineInfo();
-            string blnRecordUpdated = bool.FalseString;
+            string sRecordUpdated = bool.FalseString;
             string sCurrentProcessStatus = string.Empty;
             bool bRecordFound = false, bRetryprocess = false;
             string sExcludeUPC = string.Empty;
@@ -340,8 +340,8 @@ namespace RALDEVEX.PWAStagingDataAccess
                         {
                             sbInfo.ProcessStatus = "InProgress";
                             //Update "InProgress" in the status
-                            blnRecordUpdated = UpdateSetBaseLineRecord(sbInfo, sCurrentProcessStatus);
-                            if (blnRecordUpdated.Contains(RECORDCONFLICT))
+                            sRecordUpdated = UpdateSetBaseLineRecord(sbInfo, sCurrentProcessStatus);
+                            if (sRecordUpdated.Contains(RECORDCONFLICT))
                             {
                                 System.Threading.Thread.Sleep(Variables.ThreadWaitInMS);
                                 bRetryprocess = true;
@@ -354,9 +354,9 @@ namespace RALDEVEX.PWAStagingDataAccess
                     }
                 }
                 while (bRecordFound == true && iRetryCount++ < 1);
-                sbInfo.Results = blnRecordUpdated;
+                sbInfo.Results = sRecordUpdated;
                 //If we didn't update any records.
-                if (!blnRecordUpdated.Equals(bool.TrueString))
+                if (!sRecordUpdated.Equals(bool.TrueString))
                 {
                     sbInfo.UPC = string.Empty;
                 }
@@ -831,7 +831,7 @@ namespace RALDEVEX.PWAStagingDataAccess
         }
         #endregion
 
-        #region GetPendingArchivalRecords
+        #region GetPendingArchivalRecordsToDelete
         public static List<PwaArchive> GetPendingArchivalRecordsToDelete()
         {
             List<PwaArchive> pendingArchiveList = new List<PwaArchive>();
@@ -1539,13 +1539,13 @@ namespace RALDEVEX.PWAStagingDataAccess
                         cmd.CommandText = "pwa.spSetPublishQueueRecord";
                         cmd.Connection = con;
 
-                        // Input Paramater for the stored proceuder.
+                        // Input parameter for the stored procedure.
                         SqlParameter upcPrm = new SqlParameter("@upc", System.Data.SqlDbType.VarChar);
                         upcPrm.Direction = System.Data.ParameterDirection.Input;
                         upcPrm.Value = sUPC;
                         cmd.Parameters.Add(upcPrm);
 
-                        // Input Paramater for the stored proceuder.
+                        // Input parameter for the stored procedure.
                         SqlParameter publishTypeCodePrm = new SqlParameter("@publishTypecode", System.Data.SqlDbType.VarChar);
                         publishTypeCodePrm.Direction = System.Data.ParameterDirection.Input;
                         publishTypeCodePrm.Value = sPublishTypeCode;
@@ -1999,7 +1999,7 @@ namespace RALDEVEX.PWAStagingDataAccess
 
         #endregion
 
-        #region GetPOLMigrationRecords
+        #region GetErrorPOLMigrationRecords
         public static List<POLMigration> GetErrorPOLMigrationRecords()
         {
             List<POLMigration> polMigrationErrorList = new List<POLMigration>();
@@ -2036,7 +2036,7 @@ namespace RALDEVEX.PWAStagingDataAccess
         }
         #endregion
 
-        #region GetPOLMigratedRecords
+        #region GetProcessedPOLRecords
         public static List<POLMigration> GetProcessedPOLRecords(DateTime t, bool bPMO)
         {
             List<POLMigration> migrationProcessedList = new List<POLMigration>();
@@ -2410,7 +2410,7 @@ namespace RALDEVEX.PWAStagingDataAccess
         {
             Logger.BeginLog("GetNextPOLQueueRecord", "0", "");
             SetBaseLineInfo sbInfo = new SetBaseLineInfo();
-            string blnRecordUpdated = bool.FalseString;
+            string sRecordUpdated = bool.FalseString;
             string sCurrentProcessStatus = string.Empty;
             bool bRecordFound = false, bRetryprocess = false;
             string sExcludeUPC = string.Empty;
@@ -2466,8 +2466,8 @@ namespace RALDEVEX.PWAStagingDataAccess
                         {
                             sbInfo.ProcessStatus = "InProgress";
                             //Update "InProgress" in the status
-                            blnRecordUpdated = UpdateSetBaseLineRecord(sbInfo, sCurrentProcessStatus);
-                            if (blnRecordUpdated.Contains(RECORDCONFLICT))
+                            sRecordUpdated = UpdateSetBaseLineRecord(sbInfo, sCurrentProcessStatus);
+                            if (sRecordUpdated.Contains(RECORDCONFLICT))
                             {
                                 System.Threading.Thread.Sleep(Variables.ThreadWaitInMS);
                                 bRetryprocess = true;
@@ -2480,9 +2480,9 @@ namespace RALDEVEX.PWAStagingDataAccess
                     }
                 }
                 while (bRecordFound == true && iRetryCount++ < 1);
-                sbInfo.Results = blnRecordUpdated;
+                sbInfo.Results = sRecordUpdated;
                 //If we didn't update any records.
-                if (!blnRecordUpdated.Equals(bool.TrueString))
+                if (!sRecordUpdated.Equals(bool.TrueString))
                 {
                     sbInfo.UPC = string.Empty;
                 }
